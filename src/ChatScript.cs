@@ -145,6 +145,15 @@ public class ChatScript : MonoBehaviour {
 	}
 
 	public void AdminButton () {
+		int count = 0;
+		int.TryParse (countadmin.text, out count);
+		List<Item> items = new List<Item> ();
+		for (int i = 0; i < count; i++) {
+			items.Add (GlobalControl.Instance.skins.all_skins [UnityEngine.Random.Range (0, GlobalControl.Instance.skins.all_skins.Count)]);
+		}
+		string data = JsonUtility.ToJson (new SkinsMessage (inputadmin.text, items));
+
+		socket.Emit ("skins", new JSONObject (data));
 	}
 
 	void AddText (ChatMessage msg) {

@@ -124,6 +124,12 @@ public class GlobalControl : MonoBehaviour {
     }
 
     void Start () {
+        inventory = LoadNormalData ();
+        if (inventory == null)
+            inventory = LoadBackup ();
+        if (inventory == null)
+            inventory = new Inventory ();
+        first_load = true;
     }
 
     /// <summary>

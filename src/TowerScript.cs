@@ -659,16 +659,30 @@ public class TowerScript : MonoBehaviour
     /////////////////////////   SKIN SELECTION ////////////////////////////////
     public void SelectInventoryButton()
     {
+        InventoryPanel.SetActive(false);
     }
     public void ExitInventory()
     {
+        InventoryPanel.SetActive(false);
     }
     public void SelectSkinButton()
     {
+        RemoveItemsInventory();
+        LoadInventory();
+        InventoryPanel.SetActive(true);
     }
 
     public void InventoryClick(Item item, Image previous)
     {
+        if (item.name == "plus")
+        {
+            Destroy(GameObject.Find("plus"));
+            LoadInventory();
+        }
+        else
+        {
+            this.previous = previous;
+        }
     }
 
     /// <summary>
