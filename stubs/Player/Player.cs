@@ -126,8 +126,11 @@ public static class GamePlayer
         {
             Console.WriteLine("error: " + (e.InnerException ?? e).Message);
         }
+        string before = scene;
         Engine.Step(frame_time);
         Input.touching = false;
+        // A scene built at the end of that frame starts in the next one.
+        if (scene != before) Engine.Step(frame_time);
     }
 
     public static void Show()
