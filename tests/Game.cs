@@ -54,6 +54,11 @@ public class Game : IDisposable
         return (T)UnityEngine.Object.FindObjectsOfType(typeof(T)).First();
     }
 
+    public static T Get<T>(object target, string field)
+    {
+        return (T)target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(target);
+    }
+
     public void Dispose()
     {
         Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });

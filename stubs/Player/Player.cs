@@ -15,6 +15,7 @@ public static class GamePlayer
 {
     public const float frame_time = 1 / 30f;
     public static string scene;
+    static int builds;
     static List<GameObject> panels = new List<GameObject>();
 
     public static void Main()
@@ -126,11 +127,11 @@ public static class GamePlayer
         {
             Console.WriteLine("error: " + (e.InnerException ?? e).Message);
         }
-        string before = scene;
+        int before = builds;
         Engine.Step(frame_time);
         Input.touching = false;
         // A scene built at the end of that frame starts in the next one.
-        if (scene != before) Engine.Step(frame_time);
+        if (builds != before) Engine.Step(frame_time);
     }
 
     public static void Show()
@@ -146,6 +147,7 @@ public static class GamePlayer
         Console.WriteLine("inventory: " + inv.all_skins.Count + " skins, $" + (inv.all_skins.Sum(x => x.value) / 100.0).ToString("0.00") +
             " | level " + inv.level + " exp " + inv.exp + " | coins " + (inv.flappy_time / 100 / Math.PI).ToString("0.00") +
             " | scratch " + inv.scratch + " | spins " + inv.spins);
+        if (inv.all_skins.Count > 0) Console.WriteLine("newest: " + inv.all_skins.Last().name);
     }
 
     // ---- Scene building: one generic helper fills a script's public fields; each scene adds the rest.
@@ -263,6 +265,7 @@ public static class GamePlayer
     static void Build(string name)
     {
         scene = name;
+        builds++;
         panels.Clear();
         Console.WriteLine("[scene " + name + "]");
         MonoBehaviour script = null;
