@@ -75,9 +75,15 @@ public static class GamePlayer
     {
         string[] parts = spec.Split(':');
         int index = parts.Length > 1 ? int.Parse(parts[1]) : 0;
-        var found = UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour)).Where(c => c.GetType().Name == parts[0]).ToList();
+        var found = Active<MonoBehaviour>().Where(c => c.GetType().Name == parts[0]).ToList();
         if (index >= found.Count) throw new ArgumentException("no active " + spec);
         return (MonoBehaviour)found[index];
+    }
+
+    /// <summary>Active components in hierarchy order, as the screen lists them.</summary>
+    static IEnumerable<T> Active<T>()
+    {
+        return Engine.objects.Where(g => g.transform.parent == null && g.activeSelf).SelectMany(g => g.GetComponentsInChildren<T>());
     }
 
     static object Field(MonoBehaviour script, string name)
@@ -138,9 +144,9 @@ public static class GamePlayer
     {
         Console.WriteLine("scene: " + scene);
         foreach (GameObject panel in panels.Where(p => p.activeInHierarchy)) Console.WriteLine("shown: " + panel.name);
-        foreach (Text text in UnityEngine.Object.FindObjectsOfType(typeof(Text)).Cast<Text>().Where(t => t.text != ""))
+        foreach (Text text in Active<Text>().Where(t => t.text != ""))
             Console.WriteLine(text.name + ": " + text.text);
-        foreach (InputField field in UnityEngine.Object.FindObjectsOfType(typeof(InputField)).Cast<InputField>().Where(t => t.text != ""))
+        foreach (InputField field in Active<InputField>().Where(t => t.text != ""))
             Console.WriteLine(field.name + ": " + field.text);
         Inventory inv = GlobalControl.Instance.inventory;
         Console.WriteLine("profile: " + inv.nick + " (avatar " + inv.avatar + ")");
