@@ -23,31 +23,37 @@ public class OnlineTests
         using (var game = new Game().Profile())
         {
             Item awp = game.Skin("AWP | Asiimov"), ak = game.Skin("Fire Serpent"), howl = game.Skin("Howl (Field");
-            game.Inv.all_skins.AddRange(new[] { awp, ak, game.Skin("Sand Dune") });
+            game.Inv.all_skins.AddRange(new[] { awp, ak, game.Skin("Sand Dune"), game.Skin("Howl (Field") });
             game.Run(Coinflip + "create_game " + Json(new Bet(0, "bob", "ct", new System.Collections.Generic.List<Item> { howl }, howl.value)));
             game.Run("load CoinflipScene");
             var coinflip = game.Script<CoinflipScript>();
             Assert.True(coinflip.CreateButton.interactable);
             Assert.Equal("1", coinflip.InfoTexts[2].text);
-            game.Run("press CoinflipScript CreateGame", "press CoinflipInventoryButton:0 Button_Click", "press CoinflipScript InventoryGameSend");
+            game.Run("press CoinflipScript CreateGame", "press CoinflipInventoryButton:1 Button_Click", "press CoinflipScript InventoryGameSend");
             Assert.Equal("You need to deposit:\n min. $100", coinflip.MessageText.text);
-            game.Run("press CoinflipScript CloseMessage", "press CoinflipInventoryButton:1 Button_Click", "press CoinflipScript CoinClick 1", "press CoinflipScript InventoryGameSend");
+            game.Run("press CoinflipScript CloseMessage", "press CoinflipInventoryButton:2 Button_Click", "press CoinflipScript CoinClick 1", "press CoinflipScript InventoryGameSend");
             Assert.True(coinflip.RoomPanel.activeSelf);
             Assert.Equal("You", coinflip.Player[0].text);
+            Assert.Equal(2, game.Control.LoadNormalData().all_skins.Count);
+            game.Run("press CoinflipScript CloseRoom", "toggle CoinflipScript OnlineToggle off", "press CoinflipScript CreateGame", "press CoinflipInventoryButton:0 Button_Click", "press CoinflipScript InventoryGameSend");
             Assert.Single(game.Control.LoadNormalData().all_skins);
-            Assert.Equal(2, Count<CoinflipButton>() / 2);
+            Assert.Equal("3", coinflip.InfoTexts[2].text);
+            game.Run("press CoinflipScript CloseRoom");
 
+            game.Run("press CoinflipButton:2 Button_Click");
             string reply = game.Run(Coinflip + "join_game " + Json(new Bet(2, "bob", "ct", new System.Collections.Generic.List<Item> { howl }, howl.value)), "wait 3");
             Room room = JsonUtility.FromJson<Message>(reply.Split('\n').First(l => l.Contains("end_game")).Substring(8)).room;
             Assert.Equal(awp.value + ak.value + howl.value, room.value);
             bool mine = room.winner == SystemInfo.deviceUniqueIdentifier;
             Assert.Equal(mine ? "tt" : "ct", room.winner_side);
             Assert.Equal(mine ? 4 : 1, game.Control.LoadNormalData().all_skins.Count);
+            Assert.True(coinflip.RoomPanel.activeSelf);
             Assert.Equal(mine, coinflip.Conffeti.activeSelf);
             game.Run("press CoinflipScript CloseRoom", "press CoinflipScript RefreshButtonClick");
             Assert.False(coinflip.RoomPanel.activeSelf);
             Assert.Null(GameObject.Find("2"));
             Assert.NotNull(GameObject.Find("1"));
+            Assert.NotNull(GameObject.Find("3"));
         }
     }
 
