@@ -92,6 +92,12 @@ public class ShopUpgradeTests
             game.Run("load UpgradeScene", "press UpgradeButton:0 Button_Click", "press UpgradeScript UpgradeClick 0");
             Assert.Null(Game.Get<Item>(game.Script<UpgradeScript>(), "upgrade_item"));
             Assert.Equal("", game.Script<UpgradeScript>().chance.text);
+
+            game.Inv.all_skins.AddRange(game.Control.skins.all_skins.Take(30).Select(x => new Item(x)));
+            game.Run("load UpgradeScene");
+            Assert.Equal(25, Tiles<UpgradeButton>());
+            game.Run("press UpgradeButton:24 Button_Click");
+            Assert.Equal(31, Tiles<UpgradeButton>());
         }
     }
 
@@ -100,11 +106,11 @@ public class ShopUpgradeTests
     {
         using (var game = new Game().Profile())
         {
-            game.Inv.all_skins.AddRange(new[] { game.Skin("Tec-9 | Fuel Injector"), game.Skin("Tec-9 | Fuel Injector") });
             int won = 0, lost = 0;
-            for (int round = 0; round < 12; round++)
+            for (int round = 0; round < 20; round++)
             {
-                if (game.Inv.all_skins.Count == 0) game.Inv.all_skins.Add(game.Skin("Tec-9 | Fuel Injector"));
+                game.Inv.all_skins.Clear();
+                game.Inv.all_skins.AddRange(new[] { game.Skin("Tec-9 | Fuel Injector"), game.Skin("Sand Dune") });
                 game.Run("load UpgradeScene", "press UpgradeButton:0 Button_Click", "press UpgradeScript UpgradeClick 2");
                 var upgrade = game.Script<UpgradeScript>();
                 Item stake = Game.Get<Item>(upgrade, "current_item"), target = Game.Get<Item>(upgrade, "upgrade_item");
