@@ -44,9 +44,9 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            GameObject source = original as GameObject ?? ((Component)(object)original).gameObject;
+            var source = original as GameObject;
             var map = new Dictionary<object, object>();
-            GameObject copy = Engine.Copy(source, null, map);
+            GameObject copy = Engine.Copy(source, map);
             copy.name = source.name + "(Clone)";
             Engine.Awaken(copy);
             return (T)map[original];
@@ -247,10 +247,11 @@ namespace UnityEngine
             foreach (Transform child in go.transform.children.ToList()) Awaken(child.gameObject);
         }
 
-        internal static GameObject Copy(GameObject source, Transform parent, Dictionary<object, object> map)
+        /// <summary>Copies an object with its children and components; references inside the copy point at its own parts.</summary>
+        internal static GameObject Copy(GameObject source, Dictionary<object, object> map)
         {
             var pairs = new List<KeyValuePair<Component, Component>>();
-            GameObject copy = CopyTree(source, parent, map, pairs);
+            GameObject copy = CopyTree(source, null, map, pairs);
             foreach (var pair in pairs)
                 for (Type t = pair.Key.GetType(); t != typeof(Component); t = t.BaseType)
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

@@ -212,7 +212,7 @@ public class OnlineTests
             string closed = game.Run("press TradeScript ExitTrade");
             Assert.Contains("close_trade", closed);
             Assert.False(trade.RoomPanel.activeSelf);
-            trade.GetComponent<TradeScript>().ButtonClicked(new TradeRoom { id = 42 });
+            trade.ButtonClicked(new TradeRoom { id = 42 });
             game.Run("wait 0.1");
             Assert.True(trade.MessagePanel.activeSelf);
             Assert.Equal("This trade does not exist.", trade.MessageText.text);

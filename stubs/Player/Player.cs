@@ -243,7 +243,7 @@ public static class GamePlayer
         if (button != null)
         {
             Component c = go.AddComponent(button);
-            Fill(c, go, script, "CoinSkins=5");
+            Fill(c, go, script, "");
             FieldInfo bg = button.GetField("BgImage");
             if (bg != null) ((Image)bg.GetValue(c)).sprite = (Sprite)button.GetField("BgSpriteDark").GetValue(c);
         }
