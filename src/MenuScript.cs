@@ -41,6 +41,7 @@ public class MenuScript : MonoBehaviour
                 GlobalControl.Instance.SaveData();
             }
         }
+        GlobalControl.Instance.first_load = false;
 
         // Para ir al profile
         if (GlobalControl.Instance.inventory.nick == string.Empty)

@@ -190,7 +190,7 @@ public class MineScript : MonoBehaviour
 
         }
 
-        if (clicks + bombs == 25)
+        if (start && clicks + bombs == 25)
         {
             playbtn.interactable = true;
             start = false;

@@ -33,6 +33,13 @@ public class MinesTowerTests
             Assert.Equal(new[] { won[0].name, won[1].name }, game.Control.LoadNormalData().all_skins.Select(x => x.name));
             game.Run("press MineScript MineClick " + safe[2]);
             Assert.Equal(2, game.Inv.all_skins.Count);
+
+            game.Run("press MineScript ChooseClick 2", "press MineScript PlayButton");
+            safe = Enumerable.Range(0, 25).Where(i => Map(mines)[i] == 0).ToArray();
+            game.Run(safe.Skip(1).Select(i => "press MineScript MineClick " + i).ToArray());
+            game.Run("press MineScript MineClick " + System.Array.IndexOf(Map(mines), 1));
+            Assert.Equal(12, won.Count);
+            Assert.Equal(won.Select(x => x.name), game.Control.LoadNormalData().all_skins.Skip(2).Select(x => x.name));
         }
     }
 

@@ -88,6 +88,8 @@ public class StartTests
             Assert.False(game.Script<MenuScript>().MessagePanel.activeSelf);
             game.Inv.all_skins.AddRange(Enumerable.Repeat(game.Skin("Diamondback"), 4));
             game.Control.SaveData();
+            game.Run("load Menu");
+            Assert.False(game.Script<MenuScript>().MessagePanel.activeSelf);
             game.Boot();
             var menu = game.Script<MenuScript>();
             Assert.True(menu.MessagePanel.activeSelf);
