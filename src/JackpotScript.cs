@@ -297,7 +297,7 @@ public class JackpotScript : MonoBehaviour
                 }
 
             }
-            else
+            else if (!start_animation)
             {
                 room = new JackpotRoom();
             }
@@ -429,6 +429,7 @@ public class JackpotScript : MonoBehaviour
             else
             {
                 request = true;
+                your_bet = 0;
             }
 
             if (GlobalControl.Instance.counter > GlobalControl.Instance.ad && AdsManager.instance.IsReadyInterstitial())

@@ -136,7 +136,7 @@ public class MachineScript : MonoBehaviour {
 				AddWinners ();
 			}
 
-			PlayButton.interactable = true;
+			PlayButton.interactable = GlobalControl.Instance.inventory.spins > 0;
 
 			GlobalControl.Instance.counter++;
 			// The counter grows with every finished spin. Once past the threshold, the ad waits
@@ -405,8 +405,12 @@ public class MachineScript : MonoBehaviour {
 				win_item = GlobalControl.Instance.skins.all_skins.OrderByDescending (n => n.value).FirstOrDefault (n => (bet - earnings) * 180 > n.value);
 			}
 
+			if (win_item == null) {
+				break;
+			}
+
 			all_win_items.Add (win_item);
-			earnings = earnings + win_item.value / 100;
+			earnings = earnings + win_item.value / 100.0;
 		}
 
 		RenderSkins (all_win_items);
@@ -613,6 +617,8 @@ public class MachineScript : MonoBehaviour {
 			CostText.text = "$" + GlobalControl.Instance.GetBetValue ().ToString ("0.00");
 			start_machine.Play ();
 			PlayButton.interactable = false;
+			GlobalControl.Instance.inventory.spins--;
+			SpinsText.text = GlobalControl.Instance.inventory.spins.ToString ();
 			speed = 1600f;
 
 			RemoveSkins (skins_panel[0]);

@@ -1,10 +1,29 @@
 using UnityEngine;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 
 public class PlayerPrefsSerializer
 {
-    public static BinaryFormatter bf = new BinaryFormatter();
+    public static BinaryFormatter bf = new BinaryFormatter { Binder = new SavedTypesBinder() };
+
+    /// <summary>
+    /// Reads back only the types the game saves, so stored bytes cannot make any other object.
+    /// </summary>
+    class SavedTypesBinder : SerializationBinder
+    {
+        static readonly System.Type[] saved_types = { typeof(Inventory), typeof(Item), typeof(List<Item>) };
+
+        public override System.Type BindToType(string assemblyName, string typeName)
+        {
+            System.Type type = saved_types.FirstOrDefault(t => t.FullName == typeName);
+            if (type == null)
+                throw new SerializationException("Not a saved type: " + typeName);
+            return type;
+        }
+    }
 
     public static void Save(string prefKey, object serializableObject)
     {

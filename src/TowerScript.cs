@@ -741,12 +741,13 @@ public class TowerScript : MonoBehaviour
     private void ClaimBet(double value)
     {
         // Turns the cash-out amount into items whose total worth reaches it. item.value is in
-        // hundredths (RenderSkins shows value / 100.0), so earnings adds value / 100 to stay in
+        // hundredths (RenderSkins shows value / 100.0), so earnings adds value / 100.0 to stay in
         // the same unit as bet.
         double bet = value;
         double earnings = 0;
         List<Item> items = new List<Item>();
-        // At most 60 items are drawn. The loop stops early once earnings reach the bet.
+        // At most 60 items are drawn. The loop stops early once earnings reach the bet, or when no
+        // item is cheaper than the cap.
         for (int i = 0; i < 60; i++)
         {
             if (earnings >= bet)
@@ -770,8 +771,12 @@ public class TowerScript : MonoBehaviour
                 // that is under 3.60.
                 loose_item = GlobalControl.Instance.skins.all_skins.OrderByDescending(n => n.value).FirstOrDefault(n => ((bet - earnings) * 180) > n.value);
             }
+            if (loose_item == null)
+            {
+                break;
+            }
             items.Add(loose_item);
-            earnings += (loose_item.value / (uint)100);
+            earnings += (loose_item.value / 100.0);
         }
         RenderSkins(items);
         WinPanel.SetActive(true);

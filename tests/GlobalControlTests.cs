@@ -54,6 +54,27 @@ public class GlobalControlTests
             Assert.Equal(4, copy.level);
             Assert.Equal("Alice", copy.nick);
             Assert.Equal(game.Skin("AWP | Asiimov").value, copy.all_skins[0].value);
+
+            PlayerPrefs.SetString("saveData", System.Convert.ToBase64String(Probe.Bytes()));
+            Assert.ThrowsAny<System.Exception>(() => game.Control.LoadInventoryFromPrefs("saveData"));
+            Assert.False(Probe.made);
+        }
+    }
+
+    /// <summary>A foreign type in the stored prefs: reading it back must not make one.</summary>
+    [System.Serializable]
+    class Probe
+    {
+        public static bool made;
+
+        [System.Runtime.Serialization.OnDeserialized]
+        void Made(System.Runtime.Serialization.StreamingContext context) { made = true; }
+
+        public static byte[] Bytes()
+        {
+            var stream = new MemoryStream();
+            new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stream, new Probe());
+            return stream.ToArray();
         }
     }
 

@@ -24,14 +24,15 @@ public class MachineTests
             Assert.False(machine.SelectButton.interactable);
 
             int prizes = 0;
-            for (int spin = 0; spin < 6; spin++)
+            for (int spin = 0; spin < 4; spin++)
             {
                 int skins = game.Inv.all_skins.Count, exp = game.Inv.exp;
                 game.Run("press MachineScript Play", "press MachineScript Play");
                 Assert.True(game.Inv.exp == exp + 20 || game.Inv.exp == 0);
                 Assert.False(machine.PlayButton.interactable);
+                Assert.Equal((3 - spin).ToString(), machine.SpinsText.text);
                 game.Run("wait 5");
-                Assert.True(machine.PlayButton.interactable);
+                Assert.Equal(spin < 3, machine.PlayButton.interactable);
                 if (game.Inv.all_skins.Count > skins || game.Inv.exp > exp + 20 || machine.WinPanel.activeSelf) prizes++;
                 game.Run("press MachineScript ConfirmWin");
             }
@@ -83,7 +84,8 @@ public class MachineTests
                 else if (symbol <= 21)
                 {
                     double target = bet * new[] { 0.5, 1, 2, 3, 4, 5, 10 }[symbol - 15];
-                    Assert.True(won.Sum(x => x.value / 100) >= target);
+                    // The last pick may pass the target by less than 80% of a remainder of at most 5.
+                    Assert.InRange(won.Sum(x => x.value / 100.0) - target, 0, 4);
                 }
                 else
                 {
@@ -91,6 +93,14 @@ public class MachineTests
                     Assert.True(machine.WinPanel.activeSelf);
                 }
             }
+
+            // With no skin under $9, half the bet finds none below its cap: the panel opens on what was paid.
+            game.Control.skins.all_skins.RemoveAll(x => x.value < 900);
+            int count = game.Inv.all_skins.Count;
+            winner.SetValue(machine, 15);
+            pay.Invoke(machine, null);
+            Assert.True(machine.WinCasePanel.activeSelf);
+            Assert.Equal(count, game.Inv.all_skins.Count);
         }
     }
 

@@ -85,10 +85,35 @@ public class MinesTowerTests
             Assert.Equal("$" + (10 * 1.2 * 1.2 / 1000).ToString("0.00") + "k", tower.CoinText.text);
             game.Run("press TowerScript PlayButton");
             Assert.True(tower.WinPanel.activeSelf);
-            Assert.True(game.Inv.all_skins.Sum(x => x.value / 100) >= 10 * 1.2 * 1.2);
+            Assert.True(game.Inv.all_skins.Sum(x => x.value / 100.0) >= 10 * 1.2 * 1.2);
             Assert.Equal(game.Inv.all_skins.Count, game.Control.LoadNormalData().all_skins.Count);
             game.Run("press TowerScript BackButton");
             Assert.Equal("GamesScene", GamePlayer.scene);
+        }
+    }
+
+    [Fact]
+    public void TowerCashOutPaysTheClaimInCents()
+    {
+        using (var game = new Game().Profile())
+        {
+            game.Run("load TowerScene", "press TowerScript ChooseLevel hard");
+            var tower = game.Script<TowerScript>();
+            double claim = 10 * System.Math.Pow(2.15, 4);
+            for (int round = 0; round < 2; round++)
+            {
+                game.Inv.all_skins.Clear();
+                game.Run("press TowerScript ConfirmWin", "press TowerScript PlayButton");
+                for (int row = 0; row < 4; row++) game.Run("press TowerScript ClickTowerButton " + (row * 3 + Map(tower, "map")[row] - 1));
+                game.Run("press TowerScript PlayButton");
+                Assert.True(tower.WinPanel.activeSelf);
+                double paid = game.Inv.all_skins.Sum(x => x.value / 100.0);
+                // The last pick may pass the claim by less than 80% of a remainder of at most 5;
+                // with no skin under $7 the last remainder finds none and the rest stays unpaid.
+                if (round == 0) Assert.InRange(paid - claim, 0, 4);
+                else Assert.True(paid > 0 && paid < claim);
+                game.Control.skins.all_skins.RemoveAll(x => x.value < 700);
+            }
         }
     }
 

@@ -140,6 +140,28 @@ public class OnlineTests
     }
 
     [Fact]
+    public void JackpotMessagesDuringTheSpinKeepItsWinnerAndClearTheStake()
+    {
+        using (var game = new Game(2).Profile())
+        {
+            Item tec = game.Skin("Tec-9 | Fuel"), dune = game.Skin("Sand Dune");
+            game.Inv.all_skins.AddRange(new[] { game.Skin("AWP | Asiimov"), game.Skin("Fire Serpent"), dune });
+            game.Run("load JackpotScene", "press JackpotScript AddSkins", "press JackpotInventoryButton:0 Button_Click", "press JackpotInventoryButton:1 Button_Click", "press JackpotScript SelectInventory", "press JackpotScript Deposit");
+            var jackpot = game.Script<JackpotScript>();
+            string bob = Jackpot + "join_game " + Json(new JackpotBet(new System.Collections.Generic.List<Item> { tec }, new Player("Bob", "bob", "07"), tec.value));
+            string end = game.Run(bob, "wait 30");
+            JackpotRoom room = JsonUtility.FromJson<Message>(end.Split('\n').First(l => l.Contains("end_game")).Substring(8)).current_game;
+            // A reconnect's login during the spin, and a server that opens the next round before the spin ends.
+            GameObject.Find("SocketIO").GetComponent<SocketIO.SocketIOComponent>().Emit("login");
+            typeof(GameServer).GetField("next_round", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(GameServer.Get("ws://127.0.0.1/jackpot"), 1f);
+            game.Run("wait 6");
+            Assert.Equal("✪ " + room.winner.name + " ✪", jackpot.inputwinner.text);
+            game.Run(bob, "press JackpotScript AddSkins", "press JackpotInventoryButton:" + (game.Inv.all_skins.Count - 1) + " Button_Click", "press JackpotScript SelectInventory", "press JackpotScript Deposit", "wait 0.1");
+            Assert.Equal((dune.value / (double)(dune.value + tec.value) * 100).ToString("0.00") + "%", jackpot.ChanceText.text);
+        }
+    }
+
+    [Fact]
     public void JackpotLimitsTheStake()
     {
         using (var game = new Game().Profile())
