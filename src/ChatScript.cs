@@ -116,7 +116,7 @@ public class ChatScript : MonoBehaviour {
 				start_timer = true; 
 			}
 		} else if (message.type == "skins") {
-			if (nickname.Contains(message.msg)) {
+			if (nickname == message.msg) {
 				foreach (Item item in message.items) {
 					GlobalControl.Instance.inventory.all_skins.Add (new Item (item));
 				}

@@ -231,14 +231,14 @@ public class GlobalControl : MonoBehaviour {
     }
 
     /// <summary>
-    /// Drops owned items whose value differs from the catalogue entry with the same name; a name
-    /// missing from the catalogue makes itemLocal null and this throws.
+    /// Drops owned items whose value differs from the catalogue entry with the same name, and items
+    /// whose name is missing from the catalogue.
     /// </summary>
     public void CheckAllCheatedItems () {
         List<Item> toRemove = new List<Item> ();
         foreach (Item item in inventory.all_skins) {
             Item itemLocal = Instance.skins.all_skins.Find (x => x.name.Equals (item.name));
-            if (!item.value.Equals (itemLocal.value)) {
+            if (itemLocal == null || !item.value.Equals (itemLocal.value)) {
                 toRemove.Add (item);
             }
         }

@@ -40,7 +40,7 @@ public class ProfileScript : MonoBehaviour
 
     public void SaveButton()
     {
-        if(inputfield.text != string.Empty)
+        if(inputfield.text.Trim() != string.Empty)
         {
             GlobalControl.Instance.inventory.nick = inputfield.text.Trim();
             GlobalControl.Instance.inventory.avatar = current_avatar;

@@ -32,6 +32,10 @@ public class ScratchScript : MonoBehaviour
     List<int> wybrane_obrazki = new List<int>(); //sa wybrane obrazki przez uzytkownika
     List<Item> ToWinItems = new List<Item>();
     /// <summary>
+    /// The scratched copies now on the tiles, each replaced and destroyed on the next scratch.
+    /// </summary>
+    List<Sprite> scratched = new List<Sprite>();
+    /// <summary>
     /// Each entry is 0, 1 or 2 and indexes ToWinItems, so ToWinItems must always end up with
     /// exactly three entries.
     /// </summary>
@@ -326,11 +330,19 @@ public class ScratchScript : MonoBehaviour
         SpriteRenderer spriteRenderer = renderer;
         Texture2D newTexture = CopyTexture2D(spriteRenderer.sprite.texture);
         string newName = spriteRenderer.sprite.name;
+        Sprite oldSprite = spriteRenderer.sprite;
         // Keeps the original rect, but the pivot is forced to the centre and pixels-per-unit falls
         // back to the default, so the source sprite must match those for the tile to stay the same
         // size.
         spriteRenderer.sprite = Sprite.Create(newTexture, spriteRenderer.sprite.rect, new Vector2(0.5f, 0.5f));
         spriteRenderer.sprite.name = newName;
+        // A copy made by an earlier frame is freed; the card's own sprite is left alone.
+        if (scratched.Remove(oldSprite))
+        {
+            Destroy(oldSprite.texture);
+            Destroy(oldSprite);
+        }
+        scratched.Add(spriteRenderer.sprite);
     }
 
     public void PlayAgain()

@@ -35,8 +35,10 @@ public class ShopInventoryButton : MonoBehaviour
     public void Button_Click()
     {
         // change reports whether this click selected the item (dark to white). A "plus" click
-        // always reports false, and ShopScript is told about every click.
+        // always reports false. While ShopScript blocks clicks, the tile ignores them too.
         bool change = false;
+        if (ShopScript.block)
+            return;
         if(item.name != "plus")
         {
             if (BgImage.sprite == BgSpriteDark)

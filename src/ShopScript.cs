@@ -37,9 +37,9 @@ public class ShopScript : MonoBehaviour
 
     /// <summary>
     /// Inventory clicks are ignored for the first 0.25 s after the scene opens, until TurnOnBack
-    /// clears this flag.
+    /// clears this flag. The tiles read it too, so a dropped click does not mark them.
     /// </summary>
-    bool block = true;
+    public bool block = true;
 
     int count_load = 15;
 

@@ -517,12 +517,12 @@ public class TowerScript : MonoBehaviour
                 int button1 = 1 + i * 2;
                 int button2 = button1 - 1;
                 int button3 = button1;
-                columns_buttons_3[15 - button2].GetComponent<Image>().sprite = sprites[5];
-                columns_buttons_3[15 - button2].GetComponentInChildren<Text>().text = "0";
-                columns_buttons_3[15 - button2].GetComponentInChildren<Text>().color = Color.white;
-                columns_buttons_3[15 - button3].GetComponent<Image>().sprite = sprites[5];
-                columns_buttons_3[15 - button3].GetComponentInChildren<Text>().text = "0";
-                columns_buttons_3[15 - button3].GetComponentInChildren<Text>().color = Color.white;
+                columns_buttons_2[15 - button2].GetComponent<Image>().sprite = sprites[5];
+                columns_buttons_2[15 - button2].GetComponentInChildren<Text>().text = "0";
+                columns_buttons_2[15 - button2].GetComponentInChildren<Text>().color = Color.white;
+                columns_buttons_2[15 - button3].GetComponent<Image>().sprite = sprites[5];
+                columns_buttons_2[15 - button3].GetComponentInChildren<Text>().text = "0";
+                columns_buttons_2[15 - button3].GetComponentInChildren<Text>().color = Color.white;
             }
         }
     }

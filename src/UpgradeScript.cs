@@ -137,7 +137,7 @@ public class UpgradeScript : MonoBehaviour
                 UpgradeItemText.text = string.Empty;
                 // A loss removes one owned button, so the paging offset moves back by one.
                 loaded_skins--;
-                var expl = ExplosionAnimation.GetComponentsInChildren<Colorizer>().First();
+                var expl = ExplosionAnimation.GetComponentsInChildren<Colorizer>(true).First();
                 expl.TintColor = Color.red;
                 Debug.Log("failed");
                 isWon = false;
@@ -158,7 +158,7 @@ public class UpgradeScript : MonoBehaviour
                 // The won skin is added as a new copy of the catalogue entry.
                 GlobalControl.Instance.inventory.all_skins.Add(new_item);
                 AddItem(new_item);
-                var expl = ExplosionAnimation.GetComponentsInChildren<Colorizer>().First();
+                var expl = ExplosionAnimation.GetComponentsInChildren<Colorizer>(true).First();
                 expl.TintColor = Color.green;
                 Debug.Log("success");
                 isWon = true;
@@ -225,6 +225,10 @@ public class UpgradeScript : MonoBehaviour
 
     public void UpgradeClick(int id)
     {
+        if (upgrading)
+        {
+            return;
+        }
         // The selected multiplier's button is disabled to mark the choice.
         UpgradeButtons[0].interactable = true;
         UpgradeButtons[1].interactable = true;

@@ -102,11 +102,15 @@ namespace UnityEngine
         }
         public T GetComponent<T>() { return components.OfType<T>().FirstOrDefault(); }
         public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>().FirstOrDefault(); }
-        public T[] GetComponentsInChildren<T>()
+        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
+        /// <summary>As in Unity, an inactive object, the root included, is searched only with includeInactive.</summary>
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
-            var found = new List<T>(components.OfType<T>());
+            var found = new List<T>();
+            if (!includeInactive && !activeInHierarchy) return found.ToArray();
+            found.AddRange(components.OfType<T>());
             foreach (Transform child in transform.children)
-                if (child.gameObject.activeSelf) found.AddRange(child.gameObject.GetComponentsInChildren<T>());
+                found.AddRange(child.gameObject.GetComponentsInChildren<T>(includeInactive));
             return found.ToArray();
         }
 
@@ -335,6 +339,7 @@ namespace UnityEngine
             {
                 var go = o as GameObject ?? (o as Component)?.gameObject;
                 if (go != null) Remove(go);
+                else o.destroyed = true;
             }
             destroy_queue.Clear();
             if (pending_scene == null) return;

@@ -54,7 +54,12 @@ public class ScratchTests
             game.Run("press ScratchScript XButton");
             int other;
             List<int> tiles = Matching(scratch, out other);
-            game.Run(Touch(tiles[0]), Touch(tiles[0]), Touch(tiles[1]));
+            UnityEngine.Sprite card = scratch.renderers[tiles[0]].sprite;
+            game.Run(Touch(tiles[0]));
+            UnityEngine.Sprite scratched = scratch.renderers[tiles[0]].sprite;
+            game.Run(Touch(tiles[0]), Touch(tiles[1]));
+            // A held touch replaces the tile's copy every frame: the replaced copy is freed, the card's own sprite is not.
+            Assert.True(scratched == null && scratched.texture == null && card != null);
             Assert.Equal(0, game.Control.LoadNormalData().scratch);
             Assert.Equal(10, game.Inv.exp);
             Assert.Empty(game.Inv.all_skins);

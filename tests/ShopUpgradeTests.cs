@@ -128,6 +128,18 @@ public class ShopUpgradeTests
                 Assert.Equal("Menu", GamePlayer.scene);
             }
             Assert.True(won > 0 && lost > 0);
+
+            // A second upgrade on the same screen, with another multiplier picked while it runs.
+            game.Inv.all_skins.AddRange(new[] { game.Skin("Tec-9 | Fuel Injector"), game.Skin("Sand Dune") });
+            game.Run("load UpgradeScene", "press UpgradeButton:0 Button_Click", "press UpgradeScript UpgradeClick 3", "press UpgradeScript UpgradeButton", "wait 3.1", "press UpgradeScript UpgradeConfirmButton");
+            var screen = game.Script<UpgradeScript>();
+            game.Run("press UpgradeButton:0 Button_Click", "press UpgradeScript UpgradeClick 0");
+            for (int i = 0; i < 50 && Game.Get<Item>(screen, "upgrade_item") != null; i++) game.Run("press UpgradeScript RefreshButton");
+            game.Run("press UpgradeScript UpgradeClick 3");
+            Item chosen = Game.Get<Item>(screen, "upgrade_item");
+            game.Run("press UpgradeScript UpgradeButton", "press UpgradeScript UpgradeClick 0", "wait 3.1");
+            Assert.True(screen.UpgradePanel.activeSelf);
+            Assert.Equal(screen.UpgradeInfo.text == "Success!", game.Inv.all_skins.Any(x => x.name == chosen.name));
         }
     }
 }

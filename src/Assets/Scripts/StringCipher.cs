@@ -91,9 +91,15 @@ namespace Assets.Scripts
                         using (var cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                         {
                             // The plaintext is never longer than the ciphertext, so this buffer is
-                            // large enough. Only decryptedByteCount bytes are decoded.
+                            // large enough. Reads go on until the stream ends, as one read may return
+                            // only part; only decryptedByteCount bytes are decoded.
                             var plainTextBytes = new byte[cipherTextBytes.Length];
                             var decryptedByteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+                            int read;
+                            while ((read = cryptoStream.Read(plainTextBytes, decryptedByteCount, plainTextBytes.Length - decryptedByteCount)) > 0)
+                            {
+                                decryptedByteCount += read;
+                            }
                             memoryStream.Close();
                             cryptoStream.Close();
                             return Encoding.UTF8.GetString(plainTextBytes, 0, decryptedByteCount);
@@ -111,9 +117,11 @@ namespace Assets.Scripts
             var randomBytes = new byte[32]; // 32 Bytes will give us 256 bits.
             try
             {
-                var rngCsp = new RNGCryptoServiceProvider();
-                // Fill the array with cryptographically secure random bytes.
-                rngCsp.GetBytes(randomBytes);
+                using (var rngCsp = new RNGCryptoServiceProvider())
+                {
+                    // Fill the array with cryptographically secure random bytes.
+                    rngCsp.GetBytes(randomBytes);
+                }
             }
             catch { }
             return randomBytes;
