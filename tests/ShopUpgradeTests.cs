@@ -139,7 +139,7 @@ public class ShopUpgradeTests
             Item chosen = Game.Get<Item>(screen, "upgrade_item");
             game.Run("press UpgradeScript UpgradeButton", "press UpgradeScript UpgradeClick 0", "wait 3.1");
             Assert.True(screen.UpgradePanel.activeSelf);
-            Assert.Equal(screen.UpgradeInfo.text == "Success!", game.Inv.all_skins.Any(x => x.name == chosen.name));
+            Assert.Equal(screen.UpgradeInfo.text == "Success!" ? chosen.name : "", screen.UpgradeItemText.text);
         }
     }
 }
