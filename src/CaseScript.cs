@@ -118,17 +118,17 @@ public class CaseScript : MonoBehaviour {
 	}
 
 	void SpinPanel (int id, GameObject panel) {
-		float calc = panel.transform.localPosition.x - case_position.x;
-		double aux = System.Convert.ToDouble (calc);
-		aux = System.Math.Sqrt (System.Math.Pow(aux, 2));
+		float offset = panel.transform.localPosition.x - case_position.x;
+		double distance = System.Convert.ToDouble (offset);
+		distance = System.Math.Sqrt (System.Math.Pow(distance, 2));
 
-		if (aux < 1600 && aux > 150) {
-			speed = System.Convert.ToSingle (aux);
+		if (distance < 1600 && distance > 150) {
+			speed = System.Convert.ToSingle (distance);
 		}
 
 		panel.transform.localPosition = Vector2.MoveTowards (panel.transform.localPosition, case_position, speed * Time.deltaTime);
 
-		if (id == 0 && aux == 0) {
+		if (id == 0 && distance == 0) {
 			case_end.Play ();
 			start_animation = false;
 			RenderSkins (win_items);

@@ -137,16 +137,16 @@ public class JackpotScript : MonoBehaviour
     {
         panelcircle.SetActive(false);
         panelwinner.SetActive(true);
-        float num = panelavatars.transform.localPosition.x - win_number_position.x;
-        double num2 = Convert.ToDouble((float)num);
-        num2 = Math.Sqrt(Math.Pow(num2, 2));
-        if (num2 < 1600 && num2 > 100)
+        float offset = panelavatars.transform.localPosition.x - win_number_position.x;
+        double distance = Convert.ToDouble(offset);
+        distance = Math.Sqrt(Math.Pow(distance, 2));
+        if (distance < 1600 && distance > 100)
         {
-            speed = Convert.ToSingle(num2);
+            speed = Convert.ToSingle(distance);
         }
 
         panelavatars.transform.localPosition = Vector2.MoveTowards(panelavatars.transform.localPosition, win_number_position, speed * Time.deltaTime);
-        if (num2 == 0)
+        if (distance == 0)
         {
             audio2.Play();
             if (room != null && room.winner != null && room.winner.device_id == UnityEngine.SystemInfo.deviceUniqueIdentifier)
@@ -165,17 +165,16 @@ public class JackpotScript : MonoBehaviour
 
     void CreateAvatars(JackpotRoom room)
     {
-        int num3;
-        for (num3 = 0; num3 < panelavatars.transform.childCount; num3++)
+        for (int i = 0; i < panelavatars.transform.childCount; i++)
         {
-            Destroy(panelavatars.transform.GetChild(num3).gameObject);
+            Destroy(panelavatars.transform.GetChild(i).gameObject);
         }
 
         for (int i = 0; i < 45; i++)
         {
-            int num = UnityEngine.Random.Range(0, room.players.Count);
-            GameObject gameObject = new GameObject();
-            Image image = gameObject.AddComponent<Image>();
+            int player_index = UnityEngine.Random.Range(0, room.players.Count);
+            GameObject icon = new GameObject();
+            Image image = icon.AddComponent<Image>();
 
             if (i == 39)
             {
@@ -183,10 +182,10 @@ public class JackpotScript : MonoBehaviour
             }
             else
             {
-                image.sprite = GlobalControl.Instance.avatars_sprites.First(x => x.name == "PEOPLE ICON-" + room.players[num].player.avatar_id);
+                image.sprite = GlobalControl.Instance.avatars_sprites.First(x => x.name == "PEOPLE ICON-" + room.players[player_index].player.avatar_id);
             }
 
-            gameObject.GetComponent<RectTransform>().SetParent(panelavatars.transform, false);
+            icon.GetComponent<RectTransform>().SetParent(panelavatars.transform, false);
         }
     }
 
@@ -320,10 +319,10 @@ public class JackpotScript : MonoBehaviour
                 room = msg.current_game;
                 PlayersText.text = "Bets: " + msg.current_game.players.Count;
                 JackpotValueText.text = "$" + msg.current_game.value.ToString("0.00");
-                double num = your_bet / msg.current_game.value * 100;
-                if (num < 100)
+                double chance = your_bet / msg.current_game.value * 100;
+                if (chance < 100)
                 {
-                    ChanceText.text = num.ToString("0.00") + "%";
+                    ChanceText.text = chance.ToString("0.00") + "%";
                 }
                 else
                 {
@@ -364,10 +363,10 @@ public class JackpotScript : MonoBehaviour
                 PlayersText.text = "Bets: " + msg.current_game.players.Count;
                 JackpotValueText.text = "$" + msg.current_game.value.ToString("0.00");
 
-                double num = your_bet / room.value * 100;
-                if (num < 100)
+                double chance = your_bet / room.value * 100;
+                if (chance < 100)
                 {
-                    ChanceText.text = num.ToString("0.00") + "%";
+                    ChanceText.text = chance.ToString("0.00") + "%";
                 }
                 else
                 {
@@ -396,10 +395,10 @@ public class JackpotScript : MonoBehaviour
             GlobalControl.Instance.AddExp(10);
             GlobalControl.Instance.counter++;
             your_bet += msg.value;
-            double num = your_bet / room.value * 100;
-            if (num < 100)
+            double chance = your_bet / room.value * 100;
+            if (chance < 100)
             {
-                ChanceText.text = num.ToString("0.00") + "%";
+                ChanceText.text = chance.ToString("0.00") + "%";
             }
             else
             {
@@ -573,10 +572,10 @@ public class JackpotScript : MonoBehaviour
             new_btn.SetActive(true);
 
             JackpotInventoryButton Cur_btn = new_btn.GetComponent<JackpotInventoryButton>();
-            Item n_i = new Item("plus");
+            Item plus = new Item("plus");
             new_btn.name = "plus";
 
-            Cur_btn.SetData(n_i);
+            Cur_btn.SetData(plus);
 
             new_btn.transform.SetParent(InventoryBtn.transform.parent, false);
         }
@@ -605,9 +604,9 @@ public class JackpotScript : MonoBehaviour
 
                 foreach (var pl in room.players)
                 {
-                    string id_d = pl.player.device_id;
+                    string device_id = pl.player.device_id;
 
-                    if (!players.Contains(id_d))
+                    if (!players.Contains(device_id))
                     {
                         players.Add(pl.player.device_id);
                     }
@@ -615,13 +614,13 @@ public class JackpotScript : MonoBehaviour
 
                 foreach (var player_id in players)
                 {
-                    double n_value = 0;
+                    double player_value = 0;
 
                     List<JackpotBet> specific_players = room.players.FindAll(x => x.player.device_id.Equals(player_id));
 
                     foreach (var pl in specific_players)
                     {
-                        n_value += pl.value;
+                        player_value += pl.value;
                     }
 
 
@@ -630,7 +629,7 @@ public class JackpotScript : MonoBehaviour
                     new_text.SetActive(true);
 
                     Text player_name_text = new_text.GetComponent<Text>();
-                    player_name_text.text = specific_players[0].player.name + "(" + ((n_value / room.value) * 100).ToString("0.00") + "%)";
+                    player_name_text.text = specific_players[0].player.name + "(" + ((player_value / room.value) * 100).ToString("0.00") + "%)";
 
                     new_text.transform.SetParent(TextMore.transform.parent, false);
 
