@@ -109,8 +109,7 @@ public class MachineScript : MonoBehaviour {
 	private void SpinPanel(int id, GameObject panel)
 	{
 
-		float position = 0f;
-		position = panel.transform.localPosition.y - win_position.y;
+		float position = panel.transform.localPosition.y - win_position.y;
 		double distance = Convert.ToDouble(position);
 		// The square root of the square is the absolute distance along y.
 		distance = Math.Sqrt (Math.Pow (distance, 2));
@@ -364,25 +363,25 @@ public class MachineScript : MonoBehaviour {
 		}
 	}
 
-	private void DoubleBet(int x)
+	private void DoubleBet(int multiple)
 	{
 
 		double bet = GlobalControl.Instance.GetBetValue ();
 		double earnings = 0;
 
-		if (x == 0) {
+		if (multiple == 0) {
 			bet = bet / 2;
-		} else if (x == 1) {
+		} else if (multiple == 1) {
 			bet = bet;
-		} else if (x == 2) {
+		} else if (multiple == 2) {
 			bet = bet * 2;
-		} else if (x == 3) {
+		} else if (multiple == 3) {
 			bet = bet * 3;
-		} else if (x == 4) {
+		} else if (multiple == 4) {
 			bet = bet * 4;
-		} else if (x == 5) {
+		} else if (multiple == 5) {
 			bet = bet * 5;
-		} else if (x == 10) {
+		} else if (multiple == 10) {
 			bet = bet * 10;
 		}
 
@@ -708,7 +707,6 @@ public class MachineScript : MonoBehaviour {
 			// The per-spin cost is the total deposit split over the spin count: skins worth 1500
 			// cents over 10 spins give $15.00, or $1.50 per spin. The spins > 0 check above guards
 			// the division. The stored spin count is overwritten, not added to.
-			double cost_item = bet_items.Sum (x => x.value) / 100.00;
 			double cost_spins = bet_items.Sum (x => x.value) / 100.00 / spins;
 
 			GlobalControl.Instance.inventory.spins = spins;
