@@ -325,9 +325,8 @@ public class ScratchScript : MonoBehaviour
     }
 
     //Update texture of sprite renderer, because we can remove pixels only on texture
-    void UpdateTexture(SpriteRenderer renderer)
+    void UpdateTexture(SpriteRenderer spriteRenderer)
     {
-        SpriteRenderer spriteRenderer = renderer;
         Texture2D newTexture = CopyTexture2D(spriteRenderer.sprite.texture);
         string newName = spriteRenderer.sprite.name;
         Sprite oldSprite = spriteRenderer.sprite;

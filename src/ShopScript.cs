@@ -56,7 +56,7 @@ public class ShopScript : MonoBehaviour
         ValueText.text = ((double)bet_items.Sum(x => x.value) / 100).ToString("0.00");
         // The balance is stored as hundredths times π, so flappy_time 314.159... (100·π) shows as
         // "1.00".
-        UserCoins.text = ((double)GlobalControl.Instance.inventory.flappy_time / 100 / Math.PI).ToString("0.00");
+        UserCoins.text = (GlobalControl.Instance.inventory.flappy_time / 100 / Math.PI).ToString("0.00");
 
         mainInputField.onValueChanged.AddListener(delegate { ValueChangeCheck(); });
         LoadInv(type);
@@ -89,7 +89,7 @@ public class ShopScript : MonoBehaviour
                 // it back the same way.
                 GlobalControl.Instance.inventory.flappy_time -= bet_items.Sum(x => x.value) * Math.PI;
                 GlobalControl.Instance.SaveData();
-                UserCoins.text = ((double)GlobalControl.Instance.inventory.flappy_time / 100 / Math.PI).ToString("0.00");
+                UserCoins.text = (GlobalControl.Instance.inventory.flappy_time / 100 / Math.PI).ToString("0.00");
 
 
                 GlobalControl.Instance.counter++;
@@ -146,7 +146,7 @@ public class ShopScript : MonoBehaviour
                     GlobalControl.Instance.RemoveSkins(bet_items);
                 GlobalControl.Instance.inventory.flappy_time += bet_items.Sum(x => x.value) * Math.PI;
                 GlobalControl.Instance.SaveData();
-                UserCoins.text = ((double)GlobalControl.Instance.inventory.flappy_time / 100 / Math.PI).ToString("0.00");
+                UserCoins.text = (GlobalControl.Instance.inventory.flappy_time / 100 / Math.PI).ToString("0.00");
 
                 GlobalControl.Instance.counter++;
                 if (GlobalControl.Instance.counter > GlobalControl.Instance.ad)
