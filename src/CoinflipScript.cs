@@ -70,8 +70,8 @@ public class CoinflipScript : MonoBehaviour
         {
             audio.volume = 0;
         }
-        GameObject SocketIO = GameObject.Find("SocketIO");
-        socket = SocketIO.GetComponent<SocketIO.SocketIOComponent>();
+        GameObject go = GameObject.Find("SocketIO");
+        socket = go.GetComponent<SocketIO.SocketIOComponent>();
         socket.On("open", OnOpen);
         socket.On("message", OnMessage);
     }
@@ -496,13 +496,12 @@ public class CoinflipScript : MonoBehaviour
         }
         else if (msg.type == "error")
         {
-            string message = msg.msg;
             foreach (Item item in msg.items)
             {
                 GlobalControl.Instance.inventory.all_skins.Add(new Item(item));
             }
             GlobalControl.Instance.SaveData();
-            MessageText.text = message;
+            MessageText.text = msg.msg;
             MessagePanel.SetActive(true);
         }
     }
@@ -556,11 +555,11 @@ public class CoinflipScript : MonoBehaviour
         uint amount = (uint)rooms.Where(x => x.winner == string.Empty).Sum(x => x.value);
         int count = rooms.Where(x => x.winner == string.Empty).Sum(x => x.creator_items.Count) +
                     rooms.Where(x => x.winner == string.Empty).Sum(x => x.opponent_items.Count);
-        int jackpot_count = rooms.Where(x => x.winner == string.Empty).ToList().Count;
+        int open_games = rooms.Where(x => x.winner == string.Empty).Count();
 
         InfoTexts[0].text = "$" + ((double)amount / 100).ToString("0.00");
         InfoTexts[1].text = count.ToString();
-        InfoTexts[2].text = jackpot_count.ToString();
+        InfoTexts[2].text = open_games.ToString();
     }
 
     private void ResetImagesTexts()
@@ -662,22 +661,22 @@ public class CoinflipScript : MonoBehaviour
         }
         for (int i = loaded_skins; i < load_count; i++)
         {
-            GameObject item = Instantiate(InventoryBtn);
-            item.SetActive(true);
-            CoinflipInventoryButton inventoryButton = item.GetComponent<CoinflipInventoryButton>();
+            GameObject button = Instantiate(InventoryBtn);
+            button.SetActive(true);
+            CoinflipInventoryButton inventoryButton = button.GetComponent<CoinflipInventoryButton>();
             inventoryButton.SetData(items[i]);
-            item.transform.SetParent(InventoryBtn.transform.parent, false);
+            button.transform.SetParent(InventoryBtn.transform.parent, false);
             loaded_skins++;
         }
         if (loaded_skins < items.Count)
         {
-            GameObject item = Instantiate(InventoryBtn);
-            item.SetActive(true);
-            CoinflipInventoryButton inventoryButton = item.GetComponent<CoinflipInventoryButton>();
+            GameObject button = Instantiate(InventoryBtn);
+            button.SetActive(true);
+            CoinflipInventoryButton inventoryButton = button.GetComponent<CoinflipInventoryButton>();
             Item plus = new Item("plus");
-            item.name = "plus";
+            button.name = "plus";
             inventoryButton.SetData(plus);
-            item.transform.SetParent(InventoryBtn.transform.parent, false);
+            button.transform.SetParent(InventoryBtn.transform.parent, false);
         }
     }
 

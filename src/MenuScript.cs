@@ -33,8 +33,8 @@ public class MenuScript : MonoBehaviour
 
         if (!GlobalControl.Instance.inventory.rate && GlobalControl.Instance.first_load)
         {
-            List<Item> games = GlobalControl.Instance.inventory.all_skins;
-            if (games.Sum(x => x.value) >= 3000000)
+            List<Item> skins = GlobalControl.Instance.inventory.all_skins;
+            if (skins.Sum(x => x.value) >= 3000000)
             {
                 MessagePanel.SetActive(true);
                 GlobalControl.Instance.inventory.rate = true;

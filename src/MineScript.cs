@@ -170,11 +170,11 @@ public class MineScript : MonoBehaviour
                 bombs * GlobalControl.Instance.GetBetValue() * 100 / 45;
 
             // Coger skin
-            List<Item> games = GlobalControl.Instance.skins.all_skins;
+            List<Item> skins = GlobalControl.Instance.skins.all_skins;
 
-            games = games.Except(win_items).ToList();
+            skins = skins.Except(win_items).ToList();
 
-            Item new_item = games.OrderByDescending(n => n.value).FirstOrDefault(n => value > n.value);
+            Item new_item = skins.OrderByDescending(n => n.value).FirstOrDefault(n => value > n.value);
 
             win_items.Add(new_item);
 

@@ -55,8 +55,8 @@ public class ProfileScript : MonoBehaviour
         GameObject last = GameObject.Find("avatar-" + current_avatar);
         last.GetComponent<Image>().color = Color.white;
 
-        GameObject curret = GameObject.Find("avatar-" + id);
-        curret.GetComponent<Image>().color = Color.green;
+        GameObject current = GameObject.Find("avatar-" + id);
+        current.GetComponent<Image>().color = Color.green;
 
         current_avatar = id;
     }

@@ -716,25 +716,25 @@ public class TowerScript : MonoBehaviour
         }
         for (int i = loaded_skins; i < limit; i++)
         {
-            GameObject Instance = (GameObject)Instantiate(InventoryBtn);
-            Instance.SetActive(true);
-            TowerInventoryButton tGMButton = Instance.GetComponent<TowerInventoryButton>();
-            tGMButton.SetData(items[i]);
+            GameObject button = (GameObject)Instantiate(InventoryBtn);
+            button.SetActive(true);
+            TowerInventoryButton towerButton = button.GetComponent<TowerInventoryButton>();
+            towerButton.SetData(items[i]);
 
-            Instance.transform.SetParent(InventoryBtn.transform.parent, false);
+            button.transform.SetParent(InventoryBtn.transform.parent, false);
             loaded_skins++;
         }
 
         // Adds a "plus" entry while some items are still unlisted.
         if (loaded_skins < items.Count)
         {
-            GameObject Instance = (GameObject)Instantiate(InventoryBtn);
-            Instance.SetActive(true);
-            TowerInventoryButton tGMButton = Instance.GetComponent<TowerInventoryButton>();
+            GameObject button = (GameObject)Instantiate(InventoryBtn);
+            button.SetActive(true);
+            TowerInventoryButton towerButton = button.GetComponent<TowerInventoryButton>();
             Item newItem = new Item("plus");
-            Instance.name = "plus";
-            tGMButton.SetData(newItem);
-            Instance.transform.SetParent(InventoryBtn.transform.parent, false);
+            button.name = "plus";
+            towerButton.SetData(newItem);
+            button.transform.SetParent(InventoryBtn.transform.parent, false);
         }
     }
     ///////////////////////////////////// END SKIN SELECTION //////////////////////////////
@@ -754,7 +754,7 @@ public class TowerScript : MonoBehaviour
             {
                 break;
             }
-            Item loose_item;
+            Item won_item;
             // While more than 5 remains, each pick must be worth under 60% of the remainder, so
             // the total approaches the bet in shrinking steps. Example: a remainder of 100 allows
             // items under 6000, that is under 60.00.
@@ -762,21 +762,21 @@ public class TowerScript : MonoBehaviour
             {
                 // Sorting by value, highest first, and taking the first one under the cap picks
                 // the most valuable item that fits.
-                loose_item = GlobalControl.Instance.skins.all_skins.OrderByDescending(n => n.value).FirstOrDefault(n => ((bet - earnings) * 60) > n.value);
+                won_item = GlobalControl.Instance.skins.all_skins.OrderByDescending(n => n.value).FirstOrDefault(n => ((bet - earnings) * 60) > n.value);
             }
             else
             {
                 // At a remainder of 5 or less the cap widens to 180% of it, so the last pick can
                 // close the gap and may pass it. Example: a remainder of 2 allows items under 360,
                 // that is under 3.60.
-                loose_item = GlobalControl.Instance.skins.all_skins.OrderByDescending(n => n.value).FirstOrDefault(n => ((bet - earnings) * 180) > n.value);
+                won_item = GlobalControl.Instance.skins.all_skins.OrderByDescending(n => n.value).FirstOrDefault(n => ((bet - earnings) * 180) > n.value);
             }
-            if (loose_item == null)
+            if (won_item == null)
             {
                 break;
             }
-            items.Add(loose_item);
-            earnings += (loose_item.value / 100.0);
+            items.Add(won_item);
+            earnings += (won_item.value / 100.0);
         }
         RenderSkins(items);
         WinPanel.SetActive(true);
@@ -788,11 +788,11 @@ public class TowerScript : MonoBehaviour
         foreach (var item in items)
         {
 
-            GameObject Instance = (GameObject)Instantiate(Image);
-            Instance.SetActive(true);
+            GameObject clone = (GameObject)Instantiate(Image);
+            clone.SetActive(true);
             // GetComponentsInChildren returns the root's own Image first, so images[0] is the
             // background and images[1] is the item picture.
-            Image[] images = Instance.GetComponentsInChildren<Image>();
+            Image[] images = clone.GetComponentsInChildren<Image>();
             // The starred check must come before the plain "eb4b4b" check, since both match that
             // color. A color not listed keeps the template's background.
             if (item.quality_color.ToLower() == "eb4b4b" && item.name.Contains("★"))
@@ -832,9 +832,9 @@ public class TowerScript : MonoBehaviour
                 images[0].sprite = GlobalControl.Instance.bg_skins_sprites[8];
             }
             images[1].sprite = GlobalControl.Instance.skins_sprites[item.id];
-            Text text = Instance.GetComponentInChildren<Text>();
+            Text text = clone.GetComponentInChildren<Text>();
             text.text = "$" + (item.value / 100.0).ToString("0.00");
-            Instance.transform.SetParent(Image.transform.parent, false);
+            clone.transform.SetParent(Image.transform.parent, false);
             // Each won item is added to the inventory as a new Item built from it, and the
             // inventory is saved once after the loop.
             GlobalControl.Instance.inventory.all_skins.Add(new Item(item));

@@ -343,8 +343,7 @@ public class TradeScript : MonoBehaviour
 		}
 		else if (msg.type == "error")
 		{
-			var t = msg.msg;
-			MessageText.text = t;
+			MessageText.text = msg.msg;
 			MessagePanel.SetActive(true);
 		}
 	}
@@ -440,28 +439,28 @@ public class TradeScript : MonoBehaviour
 			OpponentSkinsValue[i].text = string.Empty;
 		}
 
-		var far = 0;
+		var slot = 0;
 		foreach (var item in room.creator_items)
 		{
-			if (far < 10)
+			if (slot < 10)
 			{
-				CreatorSkins[far].sprite = GlobalControl.Instance.skins_sprites[item.id];
-				CreatorSkinsValue[far].text = "$" + (item.value / 100.0).ToString("0.00"); 
+				CreatorSkins[slot].sprite = GlobalControl.Instance.skins_sprites[item.id];
+				CreatorSkinsValue[slot].text = "$" + (item.value / 100.0).ToString("0.00"); 
 			}
-			far++;
+			slot++;
 		}
 		uint all_price_1 = (uint)room.creator_items.Sum(x => x.value);
 		CreatorAllSkinsValue.text = "$" + (all_price_1 / 100.0).ToString("0.00");
-		far = 0;
+		slot = 0;
 
 		foreach (var item in room.opponent_items)
 		{
-			if (far < 10)
+			if (slot < 10)
 			{
-				OpponentSkins[far].sprite = GlobalControl.Instance.skins_sprites[item.id];
-				OpponentSkinsValue[far].text = "$" + (item.value / 100.0).ToString("0.00");
+				OpponentSkins[slot].sprite = GlobalControl.Instance.skins_sprites[item.id];
+				OpponentSkinsValue[slot].text = "$" + (item.value / 100.0).ToString("0.00");
 			}
-			far++;
+			slot++;
 		}
 		uint all_price_2 = (uint)room.opponent_items.Sum(x => x.value);
 		OpponentAllSkinsValue.text = "$" + (all_price_2 / 100.0).ToString("0.00");
@@ -647,11 +646,11 @@ public class TradeScript : MonoBehaviour
 			CreateNewTradePanel.SetActive(false);
 
 			List<Item> all_skins_new = GlobalControl.Instance.inventory.all_skins;
-			string type = InputField.GetComponent<InputField>().text;
+			string trade_name = InputField.GetComponent<InputField>().text;
 			string creator = SystemInfo.deviceUniqueIdentifier;
 			uint value = (uint)all_skins_new.Sum(x => x.value);
 			string specific_user = InputFieldName.GetComponent<InputField>().text;
-			Trade trade = new Trade(type, creator, value, specific_user);
+			Trade trade = new Trade(trade_name, creator, value, specific_user);
 			var data = JsonUtility.ToJson(trade);
 			socket.Emit("create_trade", new JSONObject(data));
 		}

@@ -126,10 +126,10 @@ public class UpgradeScript : MonoBehaviour
             // alone. Staking 1000 for 2000 shows 50% and wins when the roll is 68 or less.
             win_chance = ((double)current_item.value / upgrade_item.value * 100) + 18;
             // NextDouble gives [0, 100) here, so a win_chance of 100 or more always wins.
-            double rand = this.rand.NextDouble() * 100;
+            double roll = rand.NextDouble() * 100;
             bool isWon = false;
             Item new_item = null;
-            if (rand > win_chance)
+            if (roll > win_chance)
             {
                 UpgradeImage.sprite = GabenSprite;
                 UpgradeInfo.text = "Failed!";
