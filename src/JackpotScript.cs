@@ -267,15 +267,15 @@ public class JackpotScript : MonoBehaviour
 
                 RemoveObjects();
 
-                List<Item> bet_items = new List<Item>();
+                List<Item> pot_items = new List<Item>();
 
                 foreach (var pl in msg.current_game.players)
                 {
-                    bet_items.AddRange(pl.items);
+                    pot_items.AddRange(pl.items);
                 }
 
-                bet_items.Sort(new ItemsComparer());
-                RenderSkins(bet_items, false);
+                pot_items.Sort(new ItemsComparer());
+                RenderSkins(pot_items, false);
 
                 if (msg.current_game.winner != null && msg.current_game.winner.device_id != null)
                 {
@@ -329,10 +329,8 @@ public class JackpotScript : MonoBehaviour
                     ChanceText.text = "100.00%";
                 }
 
-                List<Item> bet_items = new List<Item>();
-
-                bet_items = msg.current_game.players[msg.current_game.players.Count - 1].items;
-                RenderSkins(bet_items, true);
+                List<Item> new_items = msg.current_game.players[msg.current_game.players.Count - 1].items;
+                RenderSkins(new_items, true);
 
                 panelcircle.SetActive(true);
                 panelwinner.SetActive(false);
